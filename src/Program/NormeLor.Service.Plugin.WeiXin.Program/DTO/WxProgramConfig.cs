@@ -28,5 +28,9 @@ namespace NormeLor.Service.Plugin.WeiXin.Program.DTO
         /// 模拟的手机号码
         /// </summary>
         public string AuthorizePhoneNumber { set; get; }
+        /// <summary>
+        /// 微信api地址
+        /// </summary>
+        public string ApiHost { set; get; } = "https://api.weixin.qq.com";
     }
 }

@@ -77,7 +77,7 @@ namespace NormeLor.Service.Plugin.WeiXin.Program.Implementation
         private ResultBaseModel AccessToken(string AppId, string Appsecret)
         {
             var result = new ResultBaseModel();
-            ResultBaseTModel< AccessTokenResult > response = WebBaseTHelper.HttpClientGet<AccessTokenResult>($"https://api.weixin.qq.com/cgi-bin/token?grant_type=client_credential&appid={AppId}&secret={Appsecret}");
+            ResultBaseTModel< AccessTokenResult > response = WebBaseTHelper.HttpClientGet<AccessTokenResult>($"{Config.ApiHost}/cgi-bin/token?grant_type=client_credential&appid={AppId}&secret={Appsecret}");
             if (response.Success)
             {
                 if (!String.IsNullOrEmpty(response.Value.access_token))

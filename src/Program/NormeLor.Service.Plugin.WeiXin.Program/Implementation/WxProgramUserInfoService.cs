@@ -60,7 +60,7 @@ namespace NormeLor.Service.Plugin.WeiXin.Program.Implementation
         private async Task<WxProgramUserInfo> Code2SessionAsync(string AppId, string Appsecret, string Code)
         {
             WxProgramUserInfo result = new WxProgramUserInfo();
-            string url = $"https://api.weixin.qq.com/sns/jscode2session?appid={AppId}&secret={Appsecret}&js_code={Code}&grant_type=authorization_code";
+            string url = $"{wxProgramTokenService.ReadConfig().ApiHost}/sns/jscode2session?appid={AppId}&secret={Appsecret}&js_code={Code}&grant_type=authorization_code";
             var response = await WebBaseTHelper.HttpClientGetAsync<JsCode2JsonResult>(url);
             if (response.Success)
             {
@@ -116,7 +116,7 @@ namespace NormeLor.Service.Plugin.WeiXin.Program.Implementation
             var access_token = await wxProgramTokenService.ShowAccessTokenRedisAsync(AppId, Appsecret);
             if (access_token.Success)
             {
-                string url = "https://api.weixin.qq.com/wxa/business/getuserphonenumber?access_token=" + access_token.Code;
+                string url = wxProgramTokenService.ReadConfig().ApiHost + "/wxa/business/getuserphonenumber?access_token=" + access_token.Code;
                 var response = await WebBaseTHelper.HttpClientPostAsync<GetUserPhoneNumberJsonResult>(url, StringHelper.Serialize(new {
                     code = Code
                 }));
