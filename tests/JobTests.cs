@@ -114,4 +114,18 @@ public class JobTests : IClassFixture<ApiFixture>
         Assert.Equal(("sim-openid", "sim-unionid", "sim-key"), (session.Openid, session.Unionid, session.Session_key));
         Assert.Equal("13900000000", phone.PhoneNumber);
     }
+
+    [Fact]
+    public async Task Overloads_UseTheAppThatIsPassedIn()
+    {
+        var users = Start(false).GetRequiredService<IWxProgramUserInfoService>();
+
+        var configured = await users.ShowCode2SessionAsync("login-li");
+        var other = await users.ShowCode2SessionAsync(ApiFixture.App2, ApiFixture.Secret2, "login-li");
+        var phone = await users.ShowUserPhonenumberAsync(ApiFixture.App2, ApiFixture.Secret2, "phone-li");
+
+        Assert.True(other.Success, other.Msg);
+        Assert.NotEqual(configured.Openid, other.Openid);
+        Assert.Equal(ApiFixture.App2, phone.Appid);
+    }
 }

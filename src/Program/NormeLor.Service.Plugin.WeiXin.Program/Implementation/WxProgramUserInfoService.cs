@@ -50,7 +50,7 @@ namespace NormeLor.Service.Plugin.WeiXin.Program.Implementation
             }
             else
             {
-                result = await Code2SessionAsync(config.Appid, config.Secret, Code);
+                result = await Code2SessionAsync(AppId, Appsecret, Code);
             }
 
             return result;
@@ -104,7 +104,7 @@ namespace NormeLor.Service.Plugin.WeiXin.Program.Implementation
             }
             else
             {
-                result = await UserPhonenumberAsync(config.Appid, config.Secret, Code);
+                result = await UserPhonenumberAsync(AppId, Appsecret, Code);
             }
 
             return result;
