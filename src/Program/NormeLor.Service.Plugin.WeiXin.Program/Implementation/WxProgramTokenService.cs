@@ -48,7 +48,7 @@ namespace NormeLor.Service.Plugin.WeiXin.Program.Implementation
             if (config.IsAuthorize)
             {
                 result.Success = true;
-                result.Msg = $"config.IsAuthorize";
+                result.Msg = "config.IsAuthorize";
                 result.Code = "IsAuthorize";
                 result.Id = 120;
                 return result;
@@ -71,7 +71,6 @@ namespace NormeLor.Service.Plugin.WeiXin.Program.Implementation
         }
         public ResultBaseModel ShowAccessToken(string AppId = "", string Appsecret = "")
         {
-            var result = new ResultBaseModel();
             return AccessToken(AppId, Appsecret);
         }
         private ResultBaseModel AccessToken(string AppId, string Appsecret)
